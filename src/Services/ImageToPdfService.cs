@@ -11,6 +11,9 @@ namespace LocalPDFKit.Services;
 public enum ImagePageSizeMode { MatchImage, FitA4 }
 public enum ImagePageOrientation { Auto, Portrait, Landscape }
 
+/// <summary>Margin is in points; Lossless embeds the images at full quality.</summary>
+public sealed record ImageToPdfOptions(ImagePageSizeMode SizeMode, ImagePageOrientation Orientation, double Margin, bool Lossless);
+
 public interface IImageToPdfService
 {
     /// <summary>
