@@ -14,8 +14,8 @@ namespace LocalPDFKit.Helpers;
 /// A MigraDoc ImageSource backend built on ImageSharp. The impl stores a stream factory
 /// so it can load the bitmap again for each output format without rewinding a caller's
 /// consumed stream. SaveAsJpeg composites onto white at the requested quality (default 75);
-/// SaveAsPdfBitmap writes a 32-bit BMP with transparency. Transparent is false only when the
-/// decoded pixel format reports no alpha channel.
+/// SaveAsPdfBitmap writes a 32-bit BMP with transparency. Transparent is true only when the
+/// decoded pixel format reports an alpha channel; ImageSharp 2.1 reports none for a decoded image.
 /// </summary>
 public sealed class ImageSharp3ImageSource : ImageSource
 {
@@ -49,7 +49,7 @@ public sealed class ImageSharp3ImageSource : ImageSource
             using Img probe = Img.Load(s);
             Width = probe.Width;
             Height = probe.Height;
-            _transparent = probe.PixelType.AlphaRepresentation != PixelAlphaRepresentation.None;
+            _transparent = probe.PixelType.AlphaRepresentation is PixelAlphaRepresentation.Associated or PixelAlphaRepresentation.Unassociated;
         }
 
         public int Width { get; }

@@ -22,3 +22,36 @@ public interface IImageToPdfService
     void Convert(IReadOnlyList<string> imagePaths, string outputPath, ImageToPdfOptions options,
                  IProgress<int> progress, CancellationToken ct);
 }
+
+/// <summary>Builds the PDF with PdfSharpCore; the registered ImageSharp image source loads each image.</summary>
+public sealed class ImageToPdfService : IImageToPdfService
+{
+    public void Convert(IReadOnlyList<string> imagePaths, string outputPath, ImageToPdfOptions options,
+                        IProgress<int> progress, CancellationToken ct)
+    {
+        using var doc = new PdfDocument();
+        double margin = options.Margin;
+        for (int i = 0; i < imagePaths.Count; i++)
+        {
+            ct.ThrowIfCancellationRequested();
+            using XImage image = XImage.FromImageSource(
+                MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromFile(
+                    imagePaths[i], options.Lossless ? 100 : 75));
+            double iw = image.PixelWidth, ih = image.PixelHeight, pw = iw + 2 * margin, ph = ih + 2 * margin;
+            if (options.SizeMode == ImagePageSizeMode.FitA4)
+            {
+                bool landscape = options.Orientation == ImagePageOrientation.Landscape
+                                 || options.Orientation == ImagePageOrientation.Auto && iw > ih;
+                (pw, ph) = landscape ? (842, 595) : (595, 842);
+            }
+            double scale = Math.Min((pw - 2 * margin) / iw, (ph - 2 * margin) / ih);
+            PdfPage page = doc.AddPage();
+            page.Width = pw;
+            page.Height = ph;
+            using XGraphics g = XGraphics.FromPdfPage(page);
+            g.DrawImage(image, (pw - iw * scale) / 2, (ph - ih * scale) / 2, iw * scale, ih * scale);
+            progress?.Report((i + 1) * 100 / imagePaths.Count);
+        }
+        doc.Save(outputPath);
+    }
+}
