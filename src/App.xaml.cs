@@ -110,6 +110,9 @@ namespace LocalPDFKit
 						});
 
 						MainWindow shell = new MainWindow { DataContext = vm };
+						// The EULA or licence window, created first, became MainWindow; the dialogs opened
+						// later take their Owner from it.
+						MainWindow = shell;
 
 						// Hand control back to the normal lifecycle and open the app.
 						ShutdownMode = ShutdownMode.OnLastWindowClose;
