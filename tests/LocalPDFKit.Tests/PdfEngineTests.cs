@@ -142,16 +142,4 @@ public class PdfEngineTests
         var text = _render.ExtractText(Sample("t.pdf", 2), null, default);
         Assert.Equal(new[] { "Doc page 1", "Doc page 2" }, text.Select(t => t.Trim()));
     }
-
-    [Fact]
-    public void ImagesBecomeA4PagesOrientedToEachImage()
-    {
-        string wide = Out("wide.png"), tall = Out("tall.jpg");
-        using (var img = new Image<Rgba32>(320, 200, new Rgba32(200, 30, 30))) img.SaveAsPng(wide);
-        using (var img = new Image<Rgba32>(200, 400, new Rgba32(30, 30, 200))) img.SaveAsJpeg(tall);
-        new ImageToPdfService().Convert(new[] { wide, tall }, Out("img.pdf"),
-            new ImageToPdfOptions(ImagePageSizeMode.FitA4, ImagePageOrientation.Auto, 24, false), new Progress<int>(), default);
-        Assert.Equal((842.0, 595.0), _render.GetPageSizePts(Out("img.pdf"), 0, null));
-        Assert.Equal((595.0, 842.0), _render.GetPageSizePts(Out("img.pdf"), 1, null));
-    }
 }

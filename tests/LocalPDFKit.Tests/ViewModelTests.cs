@@ -37,9 +37,9 @@ public class ViewModelTests
     [Fact]
     public async Task ImagesToPdfFollowsTheListOrder()
     {
-        string wide = Path.Combine(_dir, "wide.png"), tall = Path.Combine(_dir, "tall.png");
+        string wide = Path.Combine(_dir, "wide.png"), tall = Path.Combine(_dir, "tall.jpg");
         using (var image = new Image<Rgba32>(300, 100)) image.SaveAsPng(wide);
-        using (var image = new Image<Rgba32>(100, 300)) image.SaveAsPng(tall);
+        using (var image = new Image<Rgba32>(100, 300)) image.SaveAsJpeg(tall);
         var images = (ImagesToPdfViewModel)TestEnvironment.BuildMainViewModel().Tools[1];
         images.Orientation = ImagePageOrientation.Auto;
         images.AddFilesCommand.Execute(new[] { wide, tall });
