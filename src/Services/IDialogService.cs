@@ -67,7 +67,7 @@ public sealed class DialogService : IDialogService
 
     private void RememberFolderOf(string file)
     {
-        _settings.Current.LastFolder = System.IO.Path.GetDirectoryName(file);
+        _settings.Current.LastFolder = Path.GetDirectoryName(file);
         _settings.Save();
     }
 }

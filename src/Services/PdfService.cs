@@ -1,4 +1,3 @@
-using System.IO;
 using LocalPDFKit.Models;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using LocalPDFKit.Models;
 using LocalPDFKit.Services;
 using System.Collections.ObjectModel;
-using System.IO;
 
 namespace LocalPDFKit.ViewModels;
 
