@@ -12,7 +12,7 @@ public sealed class CountToVisibilityConverter : IValueConverter
     {
         // Only an int or an IList is counted. Any other value, including null, counts as
         // non-empty, so the result is Collapsed.
-        bool empty = value is int n ? n == 0 : ((IList?)value)?.Count == 0;
+        bool empty = value is int n ? n == 0 : (value as IList)?.Count == 0;
         // "invert" is matched without regard to case.
         if (parameter is string s && s.Equals("invert", StringComparison.OrdinalIgnoreCase)) empty = !empty;
         return empty ? Visibility.Visible : Visibility.Collapsed;

@@ -12,7 +12,9 @@ public static class PasswordBoxHelper
             "BoundPassword",
             typeof(string),
             typeof(PasswordBoxHelper),
-            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnBoundPasswordChanged));
+            // The default is null, not "", so that a bound empty password still runs
+            // OnBoundPasswordChanged, which subscribes the box.
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnBoundPasswordChanged));
 
     public static string GetBoundPassword(DependencyObject d) => (string)d.GetValue(BoundPasswordProperty);
     public static void SetBoundPassword(DependencyObject d, string value) => d.SetValue(BoundPasswordProperty, value);

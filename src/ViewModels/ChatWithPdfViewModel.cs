@@ -44,6 +44,7 @@ public partial class ChatWithPdfViewModel : SinglePdfToolViewModelBase
     private string? _extractedText;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(SendMessageCommand))]
     private bool _isDocumentLoaded;
 
     [ObservableProperty]
@@ -135,23 +136,27 @@ public partial class ChatWithPdfViewModel : SinglePdfToolViewModelBase
         WasTruncated = full.Length > MaxContextChars;
         ExtractedText = WasTruncated ? full[..MaxContextChars] : full;
 
-        Messages.Clear(); // a fresh document starts a fresh chat
-        IsDocumentLoaded = true;
         progress.Report(100);
 
         return path;
     }
 
-    protected override string DescribeOutput(string output) =>
-        WasTruncated
+    // Runs on the UI thread once DoProcess has returned, so the chat list and the send command
+    // change there and not on the worker thread.
+    protected override string DescribeOutput(string output)
+    {
+        Messages.Clear(); // a fresh document starts a fresh chat
+        IsDocumentLoaded = true;
+        return WasTruncated
             ? $"Document loaded — it was long, so only the first ~{MaxContextChars / 1000}k characters are in the chat context."
             : "Document loaded. Ask a question below.";
+    }
 
     // ---- Chat send ----
     private bool CanSendMessage() => IsDocumentLoaded && !IsSending && !string.IsNullOrWhiteSpace(InputText);
 
     /// <summary>
-    /// This check is re-run when InputText or IsSending changes.
+    /// This check is re-run when InputText, IsSending or IsDocumentLoaded changes.
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanSendMessage))]
     private async Task SendMessageAsync()

@@ -59,6 +59,25 @@ public sealed class ChatTests : IDisposable
     }
 
     [Fact]
+    public async Task SendFollowsTheLoadedDocument()
+    {
+        var chat = (ChatWithPdfViewModel)TestEnvironment.BuildMainViewModel().Tools[2];
+        string folder = TestEnvironment.NewFolder();
+        chat.InputText = "What is the invoice total?";
+        chat.AddFilesCommand.Execute(new[] { TestEnvironment.SamplePdf(Path.Combine(folder, "a.pdf"), 1) });
+        int changes = 0;
+        chat.SendMessageCommand.CanExecuteChanged += (_, _) => changes++;
+
+        await chat.ProcessCommand.ExecuteAsync(null);
+        Assert.Equal(1, changes);
+        Assert.True(chat.SendMessageCommand.CanExecute(null));
+
+        chat.AddFilesCommand.Execute(new[] { TestEnvironment.SamplePdf(Path.Combine(folder, "b.pdf"), 1) });
+        Assert.Equal(2, changes);
+        Assert.False(chat.SendMessageCommand.CanExecute(null));
+    }
+
+    [Fact]
     public async Task NothingIsSentWithoutApiKey()
     {
         var chat = await AskAboutInvoice(_baseUrl, "");
