@@ -1,7 +1,6 @@
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using SixLabors.ImageSharp.PixelFormats;
-using WinSize = System.Windows.Size;
 
 namespace LocalPDFKit.Services;
 

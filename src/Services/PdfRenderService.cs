@@ -9,11 +9,7 @@ using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
-using Color = System.Windows.Media.Color;
 using DocnetDimensions = Docnet.Core.Models.PageDimensions;
-using Point = System.Windows.Point;
-using Size = System.Windows.Size;
-using WinSize = System.Windows.Size;
 
 namespace LocalPDFKit.Services;
 
