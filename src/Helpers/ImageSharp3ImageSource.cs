@@ -49,14 +49,13 @@ public sealed class ImageSharp3ImageSource : ImageSource
             using Img probe = Img.Load(s);
             Width = probe.Width;
             Height = probe.Height;
-            _transparent = probe.PixelType.AlphaRepresentation is PixelAlphaRepresentation.Associated or PixelAlphaRepresentation.Unassociated;
+            Transparent = probe.PixelType.AlphaRepresentation is PixelAlphaRepresentation.Associated or PixelAlphaRepresentation.Unassociated;
         }
 
         public int Width { get; }
         public int Height { get; }
         public string Name { get; }
-        public bool Transparent => _transparent;
-        private readonly bool _transparent;
+        public bool Transparent { get; }
 
         public void SaveAsJpeg(MemoryStream ms)
         {
